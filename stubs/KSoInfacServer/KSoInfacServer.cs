@@ -8,7 +8,7 @@ using KSoInfacBD.ServiceReference;
 
 namespace KSoInfacServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class KSoInfacServer : IKSoInfacWCF
     {
         public static readonly List<string> Llamadas = new List<string>();
