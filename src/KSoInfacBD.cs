@@ -47,15 +47,10 @@ namespace KSoInfacBD
                 else
                     return a;
             }
-            catch (TimeoutException)
+            catch (TimeoutException error)
             {
                 InicializaServer();
-                object a = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (a == null)
-                    return DBNull.Value;
-                else
-                    return a;
+                throw new COMException(error.GetType().FullName + Message);
             }
             catch (Exception error)
             {
@@ -278,13 +273,13 @@ namespace KSoInfacBD
             {
                 p_data_out = 0;
                 p_txtError = error.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException error)
             {
                 p_data_out = 0;
                 p_txtError = error.Message;
-                return 0;
+                return 1;
             }
             catch (Exception error)
             {
@@ -484,14 +479,10 @@ namespace KSoInfacBD
                 pDataOUT = pDataOUTAux;
                 return tipo;
             }
-            catch (TimeoutException)
+            catch (TimeoutException error)
             {
                 InicializaServer();
-                object[] pDataINAux = (object[])pDataIN;
-                object[] pDataOUTAux;
-                int tipo = com.EjecutarSQL(pDataINAux, out pDataOUTAux, out pStError);
-                pDataOUT = pDataOUTAux;
-                return tipo;
+                throw new COMException(error.GetType().FullName + "  " + Message);
             }
             catch (Exception error)
             {

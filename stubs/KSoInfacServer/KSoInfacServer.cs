@@ -36,8 +36,11 @@ namespace KSoInfacServer
         void Anotar(string operacion, params object[] argumentos)
         {
             string linea = operacion + " " + usuario + " " + string.Join(" ", argumentos.Select(Texto));
-            Console.WriteLine(linea);
-            Llamadas.Add(linea);
+            lock (Llamadas)
+            {
+                Console.WriteLine(linea);
+                Llamadas.Add(linea);
+            }
             if (usuario == null && operacion != "ProgramLogin")
                 throw new FaultException("La sesion no ha hecho ProgramLogin: " + operacion);
         }

@@ -1,8 +1,11 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using KSoInfacBD;
 using Xunit;
 
@@ -53,6 +56,31 @@ namespace KSoInfacBD.Tests
             host = KSoInfacServer.KSoInfacServer.Abrir(puerto);
         }
 
+        // The server holds the call past the channel's timeout (1 s here), and processes it afterwards.
+        void Demorada(Action llamada)
+        {
+            IContextChannel canal = (IContextChannel)typeof(KSoInfac).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kactus);
+            canal.OperationTimeout = TimeSpan.FromSeconds(1);
+            ManualResetEvent tomado = new ManualResetEvent(false);
+            Task bloqueo = Task.Run(() =>
+            {
+                lock (KSoInfacServer.KSoInfacServer.Llamadas)
+                {
+                    tomado.Set();
+                    Thread.Sleep(3000);
+                }
+            });
+            tomado.WaitOne();
+            try
+            {
+                llamada();
+            }
+            finally
+            {
+                bloqueo.Wait();
+            }
+        }
+
         [Fact]
         public void ProgramLogin_DevuelveElUsuarioOElErrorDelServidor()
         {
@@ -65,7 +93,7 @@ namespace KSoInfacBD.Tests
             Assert.Equal(new object[] { "ana" }, (object[])datos);
 
             host.Abort();
-            Assert.Equal(0, Login("ana", "clave", out datos, out error));
+            Assert.Equal(1, Login("ana", "clave", out datos, out error));
             Assert.Equal(0, datos);
             Assert.False(string.IsNullOrEmpty(error));
         }
@@ -143,17 +171,21 @@ namespace KSoInfacBD.Tests
         public void ConexionCaida_EntraDeNuevoYReintenta()
         {
             Login();
+            object dueno = "";
+            int errores;
+            object datos;
+            string error;
+            COMException agotado = Assert.Throws<COMException>(() => Demorada(() => kactus.AS_ApplyUpdates("PAGOS", "1;100", 0, out errores, ref dueno)));
+            Assert.Contains("El tiempo de inactividad ha sido superado", agotado.Message);
+            agotado = Assert.Throws<COMException>(() => Demorada(() => kactus.EjecutarSQL(new object[] { "DELETE FROM PAGOS" }, out datos, out error)));
+            Assert.Contains("El tiempo de inactividad ha sido superado", agotado.Message);
+            Assert.Equal(0, kactus.EjecutarSQL(new object[] { "SELECT 2" }, out datos, out error));
+            Assert.Equal(new object[] { "SELECT 2" }, (object[])datos);
+
             Reabrir();
             int leidos;
             object parametros = DBNull.Value;
-            object dueno = "";
             Assert.Equal("", kactus.AS_GetRecords("VACIO", -1, out leidos, 0, "", ref parametros, ref dueno));
-
-            Reabrir();
-            object datos;
-            string error;
-            Assert.Equal(0, kactus.EjecutarSQL(new object[] { "SELECT 2" }, out datos, out error));
-            Assert.Equal(new object[] { "SELECT 2" }, (object[])datos);
 
             Reabrir();
             COMException caida = Assert.Throws<COMException>(() => kactus.BuscarFechaServidor());
