@@ -26,12 +26,12 @@ namespace KSoInfacBD
         {
             try
             {
-                object a = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
-                if (a == null)
+                if (resultado == null)
                     return DBNull.Value;
                 else
-                    return a;
+                    return resultado;
             }
             catch (FaultException error)
             {
@@ -40,12 +40,12 @@ namespace KSoInfacBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object a = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
-                if (a == null)
+                if (resultado == null)
                     return DBNull.Value;
                 else
-                    return a;
+                    return resultado;
             }
             catch (TimeoutException error)
             {
@@ -68,7 +68,7 @@ namespace KSoInfacBD
 
             object[] automatizacion;
 
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 automatizacion = (object[])Params;
             else
             {
@@ -78,9 +78,9 @@ namespace KSoInfacBD
 
             try
             {
-                object a = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref automatizacion, ref OwnerData);
+                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref automatizacion, ref OwnerData);
                 Params = "";
-                return a;
+                return resultado;
             }
             catch (FaultException error)
             {
@@ -89,16 +89,16 @@ namespace KSoInfacBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object a = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref automatizacion, ref OwnerData);
+                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref automatizacion, ref OwnerData);
                 Params = "";
-                return a;
+                return resultado;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object a = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref automatizacion, ref OwnerData);
+                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref automatizacion, ref OwnerData);
                 Params = "";
-                return a;
+                return resultado;
             }
             catch (Exception error)
             {
@@ -355,7 +355,6 @@ namespace KSoInfacBD
             try
             {
                 com.ActualizarSalidas(pStCodProg);
-                return;
             }
             catch (FaultException error)
             {
@@ -408,8 +407,7 @@ namespace KSoInfacBD
             try
             {
                 object[] pDataINAux = (object[])pDataIN;
-                int tipo = com.GenerarRMT(pDataINAux);
-                return tipo;
+                return com.GenerarRMT(pDataINAux);
             }
             catch (FaultException error)
             {
@@ -436,7 +434,6 @@ namespace KSoInfacBD
             {
                 object[] pDataINAux = (object[])pDataIN;
                 com.AsignaEmpresa(pDataINAux);
-                return;
             }
             catch (FaultException error)
             {
